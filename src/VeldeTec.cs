@@ -179,7 +179,8 @@ namespace VeldeTec
                             LocalReplaceColumn.Add(is_replacename[i]);
                             if (Get_SystemDt_String("localreplacecolumn_" + is_replacename[i] + "_table", "", "本地替换列对应关系" + is_replacename[i]).StartsWith("SQL"))
                             {
-                                DataSet dst2 = SqlHelper.ExecuteDataset(LocalDB, CommandType.Text, Get_SystemDt_String("localreplacecolumn_" + is_replacename[i] + "_table", "", "", false).Substring(3));
+                                string sql2 = Get_SystemDt_String("localreplacecolumn_" + is_replacename[i] + "_table", "", "", false).Substring(3);
+                                DataSet dst2 = LocalDBType == "mssql" ? SqlHelper.ExecuteDataset(LocalDB, CommandType.Text, sql2) : MySqlHelper.GetDataSet(LocalDB, CommandType.Text, sql2);
                                 if (dst2!=null && dst2.Tables[0].Columns.Count >= 2)
                                 {
                                     string ss = "";
@@ -1563,7 +1564,7 @@ namespace VeldeTec
                 Upload_Reset("");
 
                 WriteLog("04:开始获取完工数据");
-                DataSet dst = SqlHelper.ExecuteDataset(LocalDB, CommandType.Text, LocalSQL_End);
+                DataSet dst = LocalDBType == "mssql" ? SqlHelper.ExecuteDataset(LocalDB, CommandType.Text, LocalSQL_End) : MySqlHelper.GetDataSet(LocalDB, CommandType.Text, LocalSQL_End);
                 WriteLog("04:开始准备完工数据【" + dst.Tables[0].Rows.Count + "】条");
                 if (dst.Tables[0].Columns.IndexOf("record_table") >= 0)
                 {
