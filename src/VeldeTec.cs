@@ -353,6 +353,7 @@ namespace VeldeTec
                 if (CompanyInfo.Length >= 2 && CompanyInfo[0]!="")
                 {
                    WriteLog("APPKEY有效检测通过");
+                    if (useRedis) redisHelper_Exchange.Subscribe(IniFiles.ReadString("system", "redisServer", "localhost"), AppKey, onRecvice, TSourceName);
                     Get_SystemDt();
                     if (isRunTime)
                     {
