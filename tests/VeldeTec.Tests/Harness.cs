@@ -67,8 +67,14 @@ namespace VeldeTec.Tests
         // What the one-second timer does until the cycle of expire_minute (1) minutes has run once; the service is left paused.
         public static void Cycle(Service service)
         {
-            for (int i = 0; i <= 60; i++) global::VeldeTec.VeldeTec.MydoEvent(null, null);
+            Tick(61);
             service.Pause();
+        }
+
+        // The one-second timer's ticks.
+        public static void Tick(int times)
+        {
+            for (int i = 0; i < times; i++) global::VeldeTec.VeldeTec.MydoEvent(null, null);
         }
 
         public static void Watchdog()

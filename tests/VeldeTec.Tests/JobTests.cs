@@ -77,9 +77,9 @@ namespace VeldeTec.Tests
         public void Work_cycle_runs_after_expire_minute()
         {
             Registered();
-            for (int i = 0; i < 60; i++) global::VeldeTec.VeldeTec.MydoEvent(null, null);
+            Tick(60);
             Assert.Equal("", Delivered("UpLoad"));
-            global::VeldeTec.VeldeTec.MydoEvent(null, null);
+            Tick(1);
             Assert.Contains("02到达循环时间", Logs());
             Assert.NotEqual("", Delivered("UpLoad"));
         }
