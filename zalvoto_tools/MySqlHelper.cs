@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using MySql.Data.MySqlClient;
 
@@ -9,34 +8,12 @@ namespace zalvoto_tools
     {
         public static DataSet GetDataSet(string connectionString, CommandType commandType, string commandText)
         {
-            try
-            {
-                DataSet ds = new DataSet();
-                using (MySqlConnection conn = new MySqlConnection(connectionString))
-                using (MySqlCommand cmd = new MySqlCommand(commandText, conn))
-                {
-                    cmd.CommandType = commandType;
-                    new MySqlDataAdapter(cmd).Fill(ds);
-                }
-                return ds;
-            }
-            catch (Exception e)
-            {
-                FileLogs.WriteLog("MySqlHelper", e.Message + "/" + commandText);
-                return null;
-            }
+            return DbHelper.GetDataSet(MySqlClientFactory.Instance, "MySqlHelper", connectionString, commandType, commandText);
         }
 
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params MySqlParameter[] commandParameters)
         {
-            using (MySqlConnection conn = new MySqlConnection(connectionString))
-            using (MySqlCommand cmd = new MySqlCommand(commandText, conn))
-            {
-                cmd.CommandType = commandType;
-                cmd.Parameters.AddRange(commandParameters);
-                conn.Open();
-                return cmd.ExecuteNonQuery();
-            }
+            return DbHelper.ExecuteNonQuery(MySqlClientFactory.Instance, connectionString, commandType, commandText, commandParameters);
         }
     }
 }

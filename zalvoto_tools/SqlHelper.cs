@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -9,34 +8,12 @@ namespace zalvoto_tools
     {
         public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText)
         {
-            try
-            {
-                DataSet ds = new DataSet();
-                using (SqlConnection conn = new SqlConnection(connectionString))
-                using (SqlCommand cmd = new SqlCommand(commandText, conn))
-                {
-                    cmd.CommandType = commandType;
-                    new SqlDataAdapter(cmd).Fill(ds);
-                }
-                return ds;
-            }
-            catch (Exception e)
-            {
-                FileLogs.WriteLog("SqlHelper", e.Message + "/" + commandText);
-                return null;
-            }
+            return DbHelper.GetDataSet(SqlClientFactory.Instance, "SqlHelper", connectionString, commandType, commandText);
         }
 
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            using (SqlConnection conn = new SqlConnection(connectionString))
-            using (SqlCommand cmd = new SqlCommand(commandText, conn))
-            {
-                cmd.CommandType = commandType;
-                cmd.Parameters.AddRange(commandParameters);
-                conn.Open();
-                return cmd.ExecuteNonQuery();
-            }
+            return DbHelper.ExecuteNonQuery(SqlClientFactory.Instance, connectionString, commandType, commandText, commandParameters);
         }
     }
 }
