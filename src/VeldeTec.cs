@@ -499,10 +499,10 @@ namespace VeldeTec
                 {
                     long iCount = expire_minute * 60 * 4;
                     string s = IniFiles.ReadString("system", "current_time", "");
-                    if (s!="")
+                    if (useTimer && s!="")
                     {
                         DateTime c = DateTime.Now;
-                        c=c.AddMinutes(-iCount);
+                        c=c.AddSeconds(-iCount);
                         if (c.ToString("yyyy-MM-ddHH:mm:ss").CompareTo(s)>0)
                         {
                             t.Enabled = true;    //是否执行System.Timers.Timer.Elapsed事件，默认为false
@@ -954,7 +954,7 @@ namespace VeldeTec
         private static string Str_Replace(string oldStr)
         {
             string m_oldStr = oldStr;
-            string m_newStr = m_oldStr.Replace("\"", "\\\"");
+            string m_newStr = m_oldStr.Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
             return m_newStr;
         }
         private static void UpLoad_Sub(string objParam2, int iCount, string is_recordtable)

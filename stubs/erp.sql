@@ -27,7 +27,7 @@ CREATE TABLE da_wxjl (pgdh varchar(20) PRIMARY KEY, khmc varchar(100), lxdh varc
                       wgrq datetime, jieyoustatus varchar(1), jieyouend varchar(1), jieyouerr varchar(1));
 INSERT INTO da_wxjl VALUES ('P001', 'Zhao Min', '13900000001', 'washer leaks', '1', 'wxjl', '2026-12-01 10:00:00', NULL, NULL, NULL),
                            ('P002', 'Qian Lei', '13900000002', 'fit a "smart" heater', '2', 'azjl', NULL, NULL, NULL, NULL),
-                           ('P003', 'Sun Hui', '13900000003', 'fridge noise', '1', 'wxjl', NULL, NULL, NULL, NULL);
+                           ('P003', 'Sun Hui', '13900000003', 'fridge noise\r\n\tat night', '1', 'wxjl', NULL, NULL, NULL, NULL);
 
 -- engineers' commissions on orders
 CREATE TABLE da_wxjl_wxry (pgdh varchar(20), xh int, wxry varchar(20), tcje decimal(10,2), jieyoustatus varchar(1));

@@ -214,6 +214,14 @@ namespace Platform
 
         private List<Dictionary<string, object>> Objects(NameValueCollection f)
         {
+            // A JSON string holds no raw control character (RFC 8259): the platform refuses the whole batch.
+            bool inString = false;
+            for (int i = 0; i < f["objParam"].Length; i++)
+            {
+                if (f["objParam"][i] == '\\') i++;
+                else if (f["objParam"][i] == '"') inString = !inString;
+                else if (inString && f["objParam"][i] < ' ') throw new ArgumentException("invalid JSON: control character in a string");
+            }
             return json.Deserialize<List<Dictionary<string, object>>>(f["objParam"]);
         }
 

@@ -123,6 +123,7 @@ namespace VeldeTec.Tests
             string orders = Delivered("UpLoad");
             Assert.Contains("\"record_number\":\"P002\",\"customer_name\":\"Qian Lei\",\"customer_phone\":\"13900000002\",\"record_content\":\"fit a \\\"smart\\\" heater\",\"service_type\":\"installation\"", orders);
             Assert.Contains("\"record_isself\":\"0\",\"record_company\":\"1\",\"record_number\":\"P001\"", orders);
+            Assert.Contains("\"record_content\":\"fridge noise\\r\\n\\tat night\"", orders);
             Assert.Contains("05共1条数据", Logs());
             Assert.Contains("05共2条数据", Logs());
             Assert.Equal(3, Erp("select * from da_wxjl where jieyoustatus='1'").Rows.Count);
