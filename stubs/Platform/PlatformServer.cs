@@ -215,14 +215,15 @@ namespace Platform
         private List<Dictionary<string, object>> Objects(NameValueCollection f)
         {
             // A JSON string holds no raw control character (RFC 8259): the platform refuses the whole batch.
+            string text = f["objParam"];
             bool inString = false;
-            for (int i = 0; i < f["objParam"].Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                if (f["objParam"][i] == '\\') i++;
-                else if (f["objParam"][i] == '"') inString = !inString;
-                else if (inString && f["objParam"][i] < ' ') throw new ArgumentException("invalid JSON: control character in a string");
+                if (text[i] == '\\') i++;
+                else if (text[i] == '"') inString = !inString;
+                else if (inString && text[i] < ' ') throw new ArgumentException("invalid JSON: control character in a string");
             }
-            return json.Deserialize<List<Dictionary<string, object>>>(f["objParam"]);
+            return json.Deserialize<List<Dictionary<string, object>>>(text);
         }
 
         private static Dictionary<string, object> Fields(NameValueCollection f, string jieyoucode)
