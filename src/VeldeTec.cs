@@ -153,10 +153,10 @@ namespace VeldeTec
                         LocalDB = Get_SystemDt_String("localdb", "", "本地数据连接字符串");
                         LocalSQL = Get_SystemDt_String("localsql", "", "本地数据查询语句");
                         LocalUpdateSQL = Get_SystemDt_String("localupdatesql", "", "本地数据库更新语句");
-                        LocalUpdateParm = Get_SystemDt_String("localupdateparm", "", "本地数据库更新参数").Split(char.Parse("|"));
+                        LocalUpdateParm = Get_SystemDt_String("localupdateparm", "", "本地数据库更新参数").Split('|');
                         LocalDBType = Get_SystemDt_String("localdbtype", "mssql", "本地数据库类型"); //可选项：mssql、mysql、userdefine
-                        LocalColumns = Get_SystemDt_String("localcolumns", "", "本地数据库列").Split(char.Parse("|"));
-                        RemoteColumns = Get_SystemDt_String("remotecolumns", "", "解忧数据库列").Split(char.Parse("|"));
+                        LocalColumns = Get_SystemDt_String("localcolumns", "", "本地数据库列").Split('|');
+                        RemoteColumns = Get_SystemDt_String("remotecolumns", "", "解忧数据库列").Split('|');
 
                         LocalUpdateMoney = Get_SystemDt_String("localupdatemoney", "", "本地上传结算信息语句");
                         LocalUpdateMoney_Engineer = Get_SystemDt_String("localupdatemoney_engineer", "", "本地上传结算信息-人工提成费用语句");
@@ -173,7 +173,7 @@ namespace VeldeTec
                         if (LocalMessage_Reply.Equals("NO")) LocalMessage_Reply = "select top 20 clqk feedback_content ,'企业回复' feedback_type,clry feedback_person,pgdh record_number, xh record_xh,appid from da_wxjl_ylwt where isnull(replystatus,'')<>'1' and isnull(appid,'')>'' and isnull(clqk,'')>'' order by clrq asc";
                          
 
-                        string[] is_replacename = Get_SystemDt_String("localreplacecolumn", "", "本地替换列").Split(char.Parse("|"));
+                        string[] is_replacename = Get_SystemDt_String("localreplacecolumn", "", "本地替换列").Split('|');
                         for(int i=0;i<is_replacename.Length;i++)
                         {
                             LocalReplaceColumn.Add(is_replacename[i]);
@@ -316,7 +316,7 @@ namespace VeldeTec
             }
             catch (Exception ee)
             {
-                WriteLog("写入参数配置时失败：" + ee.Message.ToString());
+                WriteLog("写入参数配置时失败：" + ee.Message);
             }
         }
 
@@ -467,8 +467,7 @@ namespace VeldeTec
         //守护系统
         private static bool Exists_System()
         {
-            string sys = "";
-            sys = IniFiles.ReadString("system", "current_system", "");
+            string sys = IniFiles.ReadString("system", "current_system", "");
             if (sys == "")  return false;      
             if ((sys.IndexOf("JE|") == -1 || (LocalUpdateMoney_Engineer_Columns!="" && LocalUpdateMoney_Engineer!="")) && (sys.IndexOf("SC1|") == -1 || LocalSQL!="") && (sys.IndexOf("SC2|") == -1 || LocalSQL_End != "") && (sys.IndexOf("BM1|") == -1 || LocalUpdateUserInfo_Company != "") && (sys.IndexOf("BM2|") == -1 || LocalUpdateUserInfo_Engineer != "") && (sys.IndexOf("DB|") == -1 || LocalDB != "") && systemDt!=null)
             {
@@ -559,7 +558,7 @@ namespace VeldeTec
                                 }
                                 else
                                 {
-                                    WriteLog("Err:"+webServiceUrl+":"+CompanyInfo[0].ToString());
+                                    WriteLog("Err:"+webServiceUrl+":"+CompanyInfo[0]);
                                 }
                             }
                             catch
@@ -606,17 +605,9 @@ namespace VeldeTec
                 }
                 if (dst != null && dst.Tables[0].Rows.Count > 0)
                 {
-                    string s1 = "";
-                    string sv = "";
-                    string sc = "";
-                    Int32 iLocation = 0;
-                    int iInt = 0;
-                    int iCount = 0;
                     WriteLog("22开始准备上传用户反馈信息，解析信息" + dst.Tables[0].Rows.Count);
-                    iCount = dst.Tables[0].Rows.Count;
                     for (var k = 0; k < dst.Tables[0].Rows.Count; k++)
                     {
-                        msg = "";
                         msg="{\"info_num\":\"" + dst.Tables[0].Rows[k]["appid"] + "\",\"subid\":\"\",\"reply_node\":\"" + dst.Tables[0].Rows[k]["feedback_type"] + "\",\"reply_person\":\"" + dst.Tables[0].Rows[k]["feedback_person"] + "\",\"reply_content\":\"" + Str_Replace(dst.Tables[0].Rows[k]["feedback_content"].ToString().Replace("\\", "\\\\")) + "\",\"record_table\":\"\",\"record_number\":\"" + dst.Tables[0].Rows[k]["record_number"] + "\",\"record_xh\":\"" + dst.Tables[0].Rows[k]["record_xh"] + "\"}";
                         bigmsg = bigmsg + msg + ",";
                     }
@@ -635,7 +626,6 @@ namespace VeldeTec
         private static void UpLoad_MessageReply_Sub(string objParam2)
         {
             string result = "";
-            string[] ibb = null;
             try
             {
                 objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
@@ -669,7 +659,7 @@ namespace VeldeTec
                 }
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] sba = result.Substring(4).Split(char.Parse(","));
+                    string[] sba = result.Substring(4).Split(',');
                     for (var i = 0; i < sba.Length; i++)
                     {
                         if (sba[i] != "")
@@ -727,17 +717,9 @@ namespace VeldeTec
                 }
                 if (dst != null && dst.Tables[0].Rows.Count > 0)
                 {
-                    string s1 = "";
-                    string sv = "";
-                    string sc = "";
-                    Int32 iLocation = 0;
-                    int iInt = 0;
-                    int iCount = 0;
                     WriteLog("22开始准备上传用户反馈信息，解析信息" + dst.Tables[0].Rows.Count);
-                    iCount = dst.Tables[0].Rows.Count;
                     for (var k = 0; k < dst.Tables[0].Rows.Count; k++)
                     {
-                        msg = "";
                         msg="{\"info_num\":\"\",\"subid\":\"\",\"feedback_type\":\"" + dst.Tables[0].Rows[k]["feedback_type"] + "\",\"feedback_person\":\"" + dst.Tables[0].Rows[k]["feedback_person"] + "\",\"feedback_content\":\"" + Str_Replace(dst.Tables[0].Rows[k]["feedback_content"].ToString().Replace("\\", "\\\\")) + "\",\"feedback_operator\":\"C\",\"record_table\":\"\",\"record_number\":\"" + dst.Tables[0].Rows[k]["record_number"] + "\",\"record_xh\":\"" + dst.Tables[0].Rows[k]["record_xh"] + "\"}";
                         bigmsg = bigmsg + msg + ",";
                     }
@@ -756,7 +738,6 @@ namespace VeldeTec
         private static void UpLoad_Message_Sub(string objParam2)
         {
             string result = "";
-            string[] ibb = null;
             try
             {
                 objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
@@ -790,7 +771,7 @@ namespace VeldeTec
                 }
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] sba = result.Substring(4).Split(char.Parse(","));
+                    string[] sba = result.Substring(4).Split(',');
                     for (var i = 0; i < sba.Length; i++)
                     {
                         if (sba[i] != "")
@@ -840,13 +821,11 @@ namespace VeldeTec
                 //获取数据
                 string msg = "";
                 string bigmsg = "";
-                string s = "";
                 DataSet dst = null;
                 if (RemoteColumns.Length != LocalColumns.Length)
                 {
                     WriteLog("04列信息不匹配-解忧端" + RemoteColumns.Length + "列，本地端" + LocalColumns.Length + "列");
                 }
-                string column_value1 = "";
                 string column_value2 = "";
                 string bigms_disign = "\"userID\":\"\",\"user_name\":\"\",\"user_phone\":\"\",\"record_isself\":\"" + CompanyInfo[2] + "\",\"record_company\":\"" + CompanyInfo[0] + "\"";
                 if (CompanyInfo[2] == "1") bigms_disign += ",\"companyID\":\"" + CompanyInfo[0] + "\"";
@@ -863,7 +842,6 @@ namespace VeldeTec
                 {
                     string s1 = "";
                     string sv = "";
-                    string sc = "";
                     Int32 iLocation = 0;
                     int iInt = 0;
                     int iCount = 0;
@@ -953,9 +931,7 @@ namespace VeldeTec
         }
         private static string Str_Replace(string oldStr)
         {
-            string m_oldStr = oldStr;
-            string m_newStr = m_oldStr.Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
-            return m_newStr;
+            return oldStr.Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
         }
         private static void UpLoad_Sub(string objParam2, int iCount, string is_recordtable)
         {
@@ -963,15 +939,13 @@ namespace VeldeTec
             WriteLog(objParam2);
             try
             {
-                string result = "";
-                string[] ibb = null;
                 objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
                 WriteLog("05共" + iCount + "条数据已准备就绪，开始上传" + objParam2);
                 //对象基本信息
-                result = UpLoad(objParam2);
+                string result = UpLoad(objParam2);
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    ibb = result.Split(char.Parse("|"));
+                    string[] ibb = result.Split('|');
                     if (LocalDBType == "mssql")
                     {
                         //回写单号
@@ -1183,8 +1157,7 @@ namespace VeldeTec
         {
             try
             {
-                string sql = "";
-                sql = "select a.ygbh,a.ygmc,isnull(a.lxfs,'') lxfs,isnull(a.ygzz,'') ygzz,a.ygxb,b.name gzzw,c.name gzbm,isnull(a.jieyoucode,'') jieyoucode,case  when gzzt='1' then 'B' else 'A' end status,case gzzc when '初级' then 1 when '中级' then 2 when '高级' then 3 when '特级' then 4 else 5 end gzzc from rsgl_jbda a,rsgl_zwbm b,rsgl_bmbm c where isnull(jieyoustatus,'')<>'1' and a.gzzw=b.code and a.gzbm=c.code " + tmp;
+                string sql = "select a.ygbh,a.ygmc,isnull(a.lxfs,'') lxfs,isnull(a.ygzz,'') ygzz,a.ygxb,b.name gzzw,c.name gzbm,isnull(a.jieyoucode,'') jieyoucode,case  when gzzt='1' then 'B' else 'A' end status,case gzzc when '初级' then 1 when '中级' then 2 when '高级' then 3 when '特级' then 4 else 5 end gzzc from rsgl_jbda a,rsgl_zwbm b,rsgl_bmbm c where isnull(jieyoustatus,'')<>'1' and a.gzzw=b.code and a.gzbm=c.code " + tmp;
                 DataSet dst = null;
                 if (LocalDBType == "mssql")
                 {
@@ -1408,11 +1381,8 @@ namespace VeldeTec
         {
             try
             {
-                string sql = "";
                 bool is_recordtable = false;
-
-
-                sql = tmp;
+                string sql = tmp;
                 DataSet dst = null;
                 if (LocalDBType == "mssql")
                 {
@@ -1558,7 +1528,6 @@ namespace VeldeTec
                 string msg = "";
                 string bigmsg = "";
                 string is_table_old = "";
-                string s = "";
                 int iCount = 0;
                 bool is_recordtable = false;
                 if (LocalSQL_End == "") return;
@@ -1683,7 +1652,7 @@ namespace VeldeTec
                 }
                 if (s.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] ibb = s.Split(char.Parse("|"));
+                    string[] ibb = s.Split('|');
                     if (ibb[1] != "")
                     {
                         if (LocalDBType == "mssql")
@@ -1768,7 +1737,6 @@ namespace VeldeTec
         private void AutoUpdate()
         {
             string url = AppDomain.CurrentDomain.BaseDirectory + "\\autoupdate_upload.exe";
-            Process[] processes = Process.GetProcessesByName("");
             if (!IsExistProcess(url))
             {
                 System.Diagnostics.Process.Start(url);
