@@ -353,7 +353,7 @@ namespace VeldeTec
                 if (CompanyInfo.Length >= 2 && CompanyInfo[0]!="")
                 {
                    WriteLog("APPKEY有效检测通过");
-                    if (useRedis) redisHelper_Exchange.Subscribe(IniFiles.ReadString("system", "redisServer", "localhost"), AppKey, onRecvice, TSourceName);
+                    if (useRedis) redisHelper_Exchange.Subscribe(IniFiles.ReadString("system", "redisServer", "localhost"), AppKey, onReceive, TSourceName);
                     Get_SystemDt();
                     if (isRunTime)
                     {
@@ -408,7 +408,7 @@ namespace VeldeTec
             {
             }
         }
-        private static void onRecvice(string channel, string message)
+        private static void onReceive(string channel, string message)
         {
             // 当{channel}收到消息：{message} 
             Get_SystemDt();
@@ -481,7 +481,7 @@ namespace VeldeTec
         }
         public static void MydoEvent_Main(object source, ElapsedEventArgs e)
         {
-            if (!CheckSericeStart("ZALVOTO_Watch"))
+            if (!CheckServiceStart("ZALVOTO_Watch"))
             {
                 StartService("ZALVOTO_Watch");
             }
@@ -623,14 +623,14 @@ namespace VeldeTec
                 WriteLog("上传反馈信息失败：" + Exp.Message);
             }
         }
-        private static void UpLoad_MessageReply_Sub(string objParam2)
+        private static void UpLoad_MessageReply_Sub(string objParam)
         {
             string result = "";
             try
             {
-                objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
+                objParam = "[" + objParam.Substring(0, objParam.Length - 1) + "]";
                 Hashtable t_parm = new Hashtable();
-                t_parm.Add("objParam", objParam2);
+                t_parm.Add("objParam", objParam);
                 t_parm.Add("appkey", AppKey);
                 t_parm.Add("Linces", "zalvoto"); // 系统注册编码   
                 try
@@ -649,26 +649,26 @@ namespace VeldeTec
                             is_result = WebserviceHelper.QuerySoapWebService_String(webServiceUrl, "UPLoad_MessageReply_Info", t_parm, 30 * 1000);
                             break;
                     }
-                    if (is_result.IndexOf("Error") > 0) WriteLog(is_result + "/" + objParam2);
+                    if (is_result.IndexOf("Error") > 0) WriteLog(is_result + "/" + objParam);
                     result = is_result;
                 }
                 catch (Exception e)
                 {
-                    WriteLog(e.Message + "/" + objParam2);
+                    WriteLog(e.Message + "/" + objParam);
                     result = "";
                 }
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] sba = result.Substring(4).Split(',');
-                    for (var i = 0; i < sba.Length; i++)
+                    string[] result_items = result.Substring(4).Split(',');
+                    for (var i = 0; i < result_items.Length; i++)
                     {
-                        if (sba[i] != "")
+                        if (result_items[i] != "")
                         {
                             if (LocalDBType == "mssql")
                             {
                                 List<SqlParameter> t_parms = new List<SqlParameter>();
                                 //上传企业反馈信息：0
-                                t_parms.Add(UtilDAL_MsSql.CreateParameter("record_number", sba[i]));
+                                t_parms.Add(UtilDAL_MsSql.CreateParameter("record_number", result_items[i]));
                                 SqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, "execute proc_exec_app_message_reply_update  @record_number", t_parms.ToArray());
 
                             }
@@ -677,7 +677,7 @@ namespace VeldeTec
 
                                 List<MySqlParameter> t_parms = new List<MySqlParameter>();
                                 //上传企业反馈信息：0
-                                t_parms.Add(UtilDAL.CreateParameter("record_number", sba[i]));
+                                t_parms.Add(UtilDAL.CreateParameter("record_number", result_items[i]));
                                 MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, "execute proc_exec_app_message_reply_update  @record_number", t_parms.ToArray());
 
                             }
@@ -735,14 +735,14 @@ namespace VeldeTec
                 WriteLog("上传反馈信息失败：" + Exp.Message);
             }
         }
-        private static void UpLoad_Message_Sub(string objParam2)
+        private static void UpLoad_Message_Sub(string objParam)
         {
             string result = "";
             try
             {
-                objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
+                objParam = "[" + objParam.Substring(0, objParam.Length - 1) + "]";
                 Hashtable t_parm = new Hashtable();
-                t_parm.Add("objParam", objParam2);
+                t_parm.Add("objParam", objParam);
                 t_parm.Add("appkey", AppKey);
                 t_parm.Add("Linces", "zalvoto"); // 系统注册编码   
                 try
@@ -761,22 +761,22 @@ namespace VeldeTec
                             is_result = WebserviceHelper.QuerySoapWebService_String(webServiceUrl, "UPLoad_MessageFeedback_Info", t_parm, 30 * 1000);
                             break;
                     }
-                    if (is_result.IndexOf("Error") > 0) WriteLog(is_result + "/" + objParam2);
+                    if (is_result.IndexOf("Error") > 0) WriteLog(is_result + "/" + objParam);
                     result = is_result;
                 }
                 catch (Exception e)
                 {
-                    WriteLog(e.Message + "/" + objParam2);
+                    WriteLog(e.Message + "/" + objParam);
                     result = "";
                 }
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] sba = result.Substring(4).Split(',');
-                    for (var i = 0; i < sba.Length; i++)
+                    string[] result_items = result.Substring(4).Split(',');
+                    for (var i = 0; i < result_items.Length; i++)
                     {
-                        if (sba[i] != "")
+                        if (result_items[i] != "")
                         {
-                            string[] sid_pgdh = sba[i].Split(':');
+                            string[] sid_pgdh = result_items[i].Split(':');
                             string[] sid_kh = sid_pgdh[0].Split('+');
                             if (LocalDBType == "mssql")
                             {
@@ -826,9 +826,9 @@ namespace VeldeTec
                 {
                     WriteLog("04列信息不匹配-解忧端" + RemoteColumns.Length + "列，本地端" + LocalColumns.Length + "列");
                 }
-                string column_value2 = "";
-                string bigms_disign = "\"userID\":\"\",\"user_name\":\"\",\"user_phone\":\"\",\"record_isself\":\"" + CompanyInfo[2] + "\",\"record_company\":\"" + CompanyInfo[0] + "\"";
-                if (CompanyInfo[2] == "1") bigms_disign += ",\"companyID\":\"" + CompanyInfo[0] + "\"";
+                string column_value = "";
+                string msg_company = "\"userID\":\"\",\"user_name\":\"\",\"user_phone\":\"\",\"record_isself\":\"" + CompanyInfo[2] + "\",\"record_company\":\"" + CompanyInfo[0] + "\"";
+                if (CompanyInfo[2] == "1") msg_company += ",\"companyID\":\"" + CompanyInfo[0] + "\"";
                 if (LocalDBType == "mssql")
                 {
                     dst = SqlHelper.ExecuteDataset(LocalDB, CommandType.Text, LocalSQL);
@@ -882,7 +882,7 @@ namespace VeldeTec
                                 if (dst.Tables[0].Columns.IndexOf(LocalColumns[j]) >= 0)
                                 {
 
-                                    column_value2 = "";
+                                    column_value = "";
                                     iInt = LocalReplaceColumn.IndexOf(LocalColumns[j]);
                                     if (iInt >= 0)
                                     {
@@ -891,12 +891,12 @@ namespace VeldeTec
                                         iLocation = sv.IndexOf(s1);
                                         if (iLocation >= 0)
                                         {
-                                            column_value2 = sv.Substring(iLocation + s1.Length, sv.IndexOf("|", iLocation) - iLocation - s1.Length);
+                                            column_value = sv.Substring(iLocation + s1.Length, sv.IndexOf("|", iLocation) - iLocation - s1.Length);
                                         }
                                     }
-                                    if (column_value2 != "")
+                                    if (column_value != "")
                                     {
-                                        msg += ",\"" + RemoteColumns[j] + "\":\"" + Str_Replace(column_value2) + "\"";
+                                        msg += ",\"" + RemoteColumns[j] + "\":\"" + Str_Replace(column_value) + "\"";
                                     }
                                     else
                                     {
@@ -911,7 +911,7 @@ namespace VeldeTec
                         }
                         if (msg != "")
                         {
-                            msg = "{" + bigms_disign + msg + "}";
+                            msg = "{" + msg_company + msg + "}";
                             bigmsg = bigmsg + msg + ",";
                         }
 
@@ -933,28 +933,28 @@ namespace VeldeTec
         {
             return oldStr.Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
         }
-        private static void UpLoad_Sub(string objParam2, int iCount, string is_recordtable)
+        private static void UpLoad_Sub(string objParam, int iCount, string record_table)
         {
 
-            WriteLog(objParam2);
+            WriteLog(objParam);
             try
             {
-                objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
-                WriteLog("05共" + iCount + "条数据已准备就绪，开始上传" + objParam2);
+                objParam = "[" + objParam.Substring(0, objParam.Length - 1) + "]";
+                WriteLog("05共" + iCount + "条数据已准备就绪，开始上传" + objParam);
                 //对象基本信息
-                string result = UpLoad(objParam2);
+                string result = UpLoad(objParam);
                 if (result.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] ibb = result.Split('|');
+                    string[] result_parts = result.Split('|');
                     if (LocalDBType == "mssql")
                     {
                         //回写单号
                         List<SqlParameter> t_parms = new List<SqlParameter>();
                         for (var i = 0; i < LocalUpdateParm.Length; i++)
                         {
-                            t_parms.Add(UtilDAL_MsSql.CreateParameter(LocalUpdateParm[i], ibb[1]));
+                            t_parms.Add(UtilDAL_MsSql.CreateParameter(LocalUpdateParm[i], result_parts[1]));
                         }
-                        if (is_recordtable != "") t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", is_recordtable));
+                        if (record_table != "") t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", record_table));
                         SqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, LocalUpdateSQL, t_parms.ToArray());
                     }
                     else
@@ -962,13 +962,13 @@ namespace VeldeTec
                         //回写单号
                         List<MySqlParameter> t_parms = new List<MySqlParameter>();
                         for (var i = 0; i < LocalUpdateParm.Length; i++)
-                            t_parms.Add(UtilDAL.CreateParameter(LocalUpdateParm[i], ibb[1]));
-                        if (is_recordtable != "") t_parms.Add(UtilDAL.CreateParameter("record_table", is_recordtable));
+                            t_parms.Add(UtilDAL.CreateParameter(LocalUpdateParm[i], result_parts[1]));
+                        if (record_table != "") t_parms.Add(UtilDAL.CreateParameter("record_table", record_table));
                         MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, LocalUpdateSQL, t_parms.ToArray());
                     }
                     WriteLog("06数据上传成功");
-                    if (ibb[2].Length > 5) WriteLog("06数据上传失败：" + ibb[2]);
-                    if (ibb[3].Length > 5) WriteLog("06数据上传失败：" + ibb[3]);
+                    if (result_parts[2].Length > 5) WriteLog("06数据上传失败：" + result_parts[2]);
+                    if (result_parts[3].Length > 5) WriteLog("06数据上传失败：" + result_parts[3]);
                 }
                 else
                 {
@@ -1599,7 +1599,7 @@ namespace VeldeTec
             }
         }
 
-        private static void Upload_Reset(string is_recordtable)
+        private static void Upload_Reset(string record_table)
         {
             try
             {
@@ -1608,7 +1608,7 @@ namespace VeldeTec
                     List<SqlParameter> t_parms = new List<SqlParameter>();
                     t_parms.Add(UtilDAL_MsSql.CreateParameter("pgdh", ""));
                     t_parms.Add(UtilDAL_MsSql.CreateParameter("type", "end_reset"));
-                    t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", is_recordtable));
+                    t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", record_table));
                     SqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", t_parms.ToArray());
                 }
                 else
@@ -1616,7 +1616,7 @@ namespace VeldeTec
                     List<MySqlParameter> t_parms = new List<MySqlParameter>();
                     t_parms.Add(UtilDAL.CreateParameter("pgdh", ""));
                     t_parms.Add(UtilDAL.CreateParameter("type", "end_reset"));
-                    t_parms.Add(UtilDAL.CreateParameter("record_table", is_recordtable));
+                    t_parms.Add(UtilDAL.CreateParameter("record_table", record_table));
                     MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", t_parms.ToArray());
 
                 }
@@ -1627,11 +1627,11 @@ namespace VeldeTec
         }
 
 
-        private static void UpLoad_End_Sub(string objParam2, int iCount, string is_recordtable)
+        private static void UpLoad_End_Sub(string objParam, int iCount, string record_table)
         {
-            objParam2 = "[" + objParam2.Substring(0, objParam2.Length - 1) + "]";
+            objParam = "[" + objParam.Substring(0, objParam.Length - 1) + "]";
             Hashtable t_parm = new Hashtable();
-            t_parm.Add("objParam", objParam2);
+            t_parm.Add("objParam", objParam);
             t_parm.Add("appkey", AppKey);
             t_parm.Add("Linces", "zalvoto"); // 系统注册编码              
             try
@@ -1652,8 +1652,8 @@ namespace VeldeTec
                 }
                 if (s.IndexOf("ok") != -1) //数据上传成功
                 {
-                    string[] ibb = s.Split('|');
-                    if (ibb[1] != "")
+                    string[] result_parts = s.Split('|');
+                    if (result_parts[1] != "")
                     {
                         if (LocalDBType == "mssql")
                         {
@@ -1661,18 +1661,18 @@ namespace VeldeTec
                             //回写单号
                             for (var i = 0; i < LocalUpdateParm_End.Length; i++)
                             {
-                                t_parms.Add(UtilDAL_MsSql.CreateParameter(LocalUpdateParm_End[i], ibb[1]));
+                                t_parms.Add(UtilDAL_MsSql.CreateParameter(LocalUpdateParm_End[i], result_parts[1]));
                             }
 
-                            if (is_recordtable != "") t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", is_recordtable));
+                            if (record_table != "") t_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", record_table));
                             
                             SqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, LocalUpdateSQL_End, t_parms.ToArray());
 
-                            List<SqlParameter> parms_disign = new List<SqlParameter>();
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("pgdh", ibb[1]));
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("type", "success"));
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("record_table", is_recordtable));
-                            SqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", parms_disign.ToArray());
+                            List<SqlParameter> err_parms = new List<SqlParameter>();
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("pgdh", result_parts[1]));
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("type", "success"));
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", record_table));
+                            SqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", err_parms.ToArray());
                         }
                         else
                         {
@@ -1681,54 +1681,54 @@ namespace VeldeTec
                             //回写单号
                             for (var i = 0; i < LocalUpdateParm_End.Length; i++)
                             {
-                                t_parms.Add(UtilDAL.CreateParameter(LocalUpdateParm_End[i], ibb[1]));
+                                t_parms.Add(UtilDAL.CreateParameter(LocalUpdateParm_End[i], result_parts[1]));
                             }
 
-                            if (is_recordtable != "" )
+                            if (record_table != "" )
                             {
-                                t_parms.Add(UtilDAL.CreateParameter("record_table", is_recordtable));
+                                t_parms.Add(UtilDAL.CreateParameter("record_table", record_table));
                             }
                             MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.Text, LocalUpdateSQL_End, t_parms.ToArray());
 
-                            List<MySqlParameter> parms_disign = new List<MySqlParameter>();
-                            parms_disign.Add(UtilDAL.CreateParameter("pgdh", ibb[1]));
-                            parms_disign.Add(UtilDAL.CreateParameter("type", "success"));
-                            parms_disign.Add(UtilDAL.CreateParameter("record_table", is_recordtable));
-                            MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", parms_disign.ToArray());
+                            List<MySqlParameter> err_parms = new List<MySqlParameter>();
+                            err_parms.Add(UtilDAL.CreateParameter("pgdh", result_parts[1]));
+                            err_parms.Add(UtilDAL.CreateParameter("type", "success"));
+                            err_parms.Add(UtilDAL.CreateParameter("record_table", record_table));
+                            MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", err_parms.ToArray());
                         }
                     }
-                    if (ibb[2] != "")
+                    if (result_parts[2] != "")
                     {
 
                         if (LocalDBType == "mssql")
                         {
-                            List<SqlParameter> parms_disign = new List<SqlParameter>();
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("pgdh", ibb[2]));
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("type", "end"));           
-                            parms_disign.Add(UtilDAL_MsSql.CreateParameter("record_table", is_recordtable));    
-                            SqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", parms_disign.ToArray());
+                            List<SqlParameter> err_parms = new List<SqlParameter>();
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("pgdh", result_parts[2]));
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("type", "end"));           
+                            err_parms.Add(UtilDAL_MsSql.CreateParameter("record_table", record_table));    
+                            SqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", err_parms.ToArray());
                         }
                         else
                         {
-                            List<MySqlParameter> parms_disign = new List<MySqlParameter>();
-                            parms_disign.Add(UtilDAL.CreateParameter("pgdh", ibb[2]));
-                            parms_disign.Add(UtilDAL.CreateParameter("type", "end"));
-                            parms_disign.Add(UtilDAL.CreateParameter("record_table", is_recordtable));         
-                            MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", parms_disign.ToArray());
+                            List<MySqlParameter> err_parms = new List<MySqlParameter>();
+                            err_parms.Add(UtilDAL.CreateParameter("pgdh", result_parts[2]));
+                            err_parms.Add(UtilDAL.CreateParameter("type", "end"));
+                            err_parms.Add(UtilDAL.CreateParameter("record_table", record_table));         
+                            MySqlHelper.ExecuteNonQuery(LocalDB, CommandType.StoredProcedure, "proc_exec_jieyou_upload_err", err_parms.ToArray());
                         }
-                        WriteLog("04客户完工数据上传更新时:" + ibb[2] + ",在解忧平台中不存在或更新失败。");
+                        WriteLog("04客户完工数据上传更新时:" + result_parts[2] + ",在解忧平台中不存在或更新失败。");
 
                     }
                     WriteLog("04客户完工数据上传成功");
                 }
                 else
                 {
-                    WriteLog(s + "/" + objParam2);
+                    WriteLog(s + "/" + objParam);
                 }
             }
             catch (Exception Exp)
             {
-                WriteLog("04:完工数据上传失败-" + Exp.Message + "/" + objParam2);
+                WriteLog("04:完工数据上传失败-" + Exp.Message + "/" + objParam);
             }
         }
 
@@ -1791,7 +1791,7 @@ namespace VeldeTec
             }
         }
 
-        private static bool CheckSericeStart(string serviceName)
+        private static bool CheckServiceStart(string serviceName)
         {
             bool isStart = true;
             try
